@@ -142,7 +142,7 @@ public class Flag : MonoBehaviour {
 			transform.localEulerAngles = new Vector3(-76.7074f, -0.0001220703f, 0.0001220703f);
 		}
 
-		FlagCloth.transform.position = m_clothLocalPos;
+		FlagCloth.transform.localPosition = m_clothLocalPos;
 		FlagCloth.transform.localEulerAngles = m_clothEular;
 		
 		// The direction away from the enemy base is only computed in single player.

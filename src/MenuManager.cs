@@ -914,8 +914,8 @@ public class MenuManager : MonoBehaviour
 		if (GUI.Button(new Rect(left + 15, top + 110, 120, 30), "Start Training"))
 		{
 			MultiplayerManager.instance.PlayClickedSound();
-			// Passes the bot count plus 2, for example 13 for the default 11.
-			MultiplayerManager.instance.StartSinglePlayer(singlePlayerBots + 2);
+			// Passes the bots plus you, for example 12 for the default 11.
+			MultiplayerManager.instance.StartSinglePlayer(singlePlayerBots + 1);
 		}
 		
 		if (GUI.Button(new Rect(left + 298f - 15 - 120, top + 110, 120, 30), "Cancel"))

@@ -211,11 +211,11 @@
      { 
          Won = true; 
  
-         // The camera orbits the opposing team's base, so a Blue win circles the Red base.
+         // The camera orbits the winning team's base, where the fireworks play.
          if (team == (int)TileService.TeamType.Blue) 
-             m_basePosition = MyTerrain.instance.RedBase.transform.position; 
-         else 
              m_basePosition = MyTerrain.instance.BlueBase.transform.position; 
+         else 
+             m_basePosition = MyTerrain.instance.RedBase.transform.position; 
  
          // A random starting angle means the orbit does not always begin from the same side.
          m_endRotation = Random.Range(0f, Mathf.PI * 2); 
