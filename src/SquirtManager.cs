@@ -34,7 +34,7 @@ public class Squirt {
 public class SquirtManager : MonoBehaviour {
 	public float MaxLife = 5f;
 	public float HitForce = 0.02f;
-	public float HitRadius = 0.6f;
+	public float HitRadius = 1f;
 	public float HitHalfHeight = 1.1f;
 	
 	public List<Squirt> Squirts = new List<Squirt>();

@@ -1,5 +1,6 @@
 using System.IO;
 using Runner;
+using UnityEngine;
 using Xunit;
 
 // The engine's state is static: tests run one at a time.
@@ -18,5 +19,29 @@ namespace Game.Tests
 		}
 
 		public static string Screen() { return Run("screen"); }
+
+		/// <summary>Guest, Training with 11 - 2 * fewer bots, Start Training on the given seed.</summary>
+		public static void Training(int seed, int fewer)
+		{
+			Host.Start();
+			Run("click Play as Guest", "click Training");
+			for (int i = 0; i < fewer; i++) Run("click -");
+			Run("click Start Training");
+			MultiplayerManager.instance.CurrentMap = new MapSettings(seed);
+			Run("until \"Red Flag\" 20", "wait 150");
+		}
+
+		public static PlayerController Me { get { return MultiplayerManager.instance.MyPlayer.PlayerManager._PlayerController; } }
+
+		/// <summary>Puts a player 'back' units short of a point and faces it there.</summary>
+		public static void Approach(PlayerController pc, Vector3 target, float back)
+		{
+			Vector3 d = target - pc.position;
+			d.y = 0;
+			d.Normalize();
+			Vector3 p = target - d * back;
+			pc.position = new Vector3(p.x, Terrain.activeTerrain.SampleHeight(p) + 1, p.z);
+			pc.rotation = new Vector2(Mathf.Atan2(d.x, d.z) * 180f / Mathf.PI, 0);
+		}
 	}
 }
