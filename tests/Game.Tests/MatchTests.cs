@@ -122,5 +122,169 @@ namespace Game.Tests
 			Assert.Equal(0, MyTerrain.instance.RedFlag.BeingHeld);
 			Assert.True(Vector3.Dot(bot.position - before, me.transform.forward) > 0.1f);
 		}
+
+		/// <summary>You walk from 8 units short of the target towards it until done, at most 3 s.</summary>
+		static bool WalkInto(Vector3 target, System.Func<bool> done)
+		{
+			foreach (PlayerController bot in Players().Where(p => p.IsBot))
+			{
+				bot.playerManager.Bot.enabled = false;
+				bot.fpsController.BotDir = Vector2.zero;
+			}
+			Play.Approach(Play.Me, target, 8);
+			Play.Run("axis Vertical 1");
+			for (int i = 0; i < 150 && !done(); i++) Play.Run("wait 1");
+			Play.Run("axis Vertical 0");
+			return done();
+		}
+
+		/// <summary>You take the blue flag and carry it into the red base.</summary>
+		static void WinAsRed()
+		{
+			Play.Training(7, 5);
+			Flag blue = MyTerrain.instance.BlueFlag;
+			Assert.True(WalkInto(blue.transform.position, () => Play.Me.HoldingFlag == blue));
+			Assert.True(WalkInto(MyTerrain.instance.RedBase.transform.position, () => MyTerrain.instance.teamWon != 0));
+		}
+
+		[Fact]
+		public void FlagsArePickedUpDroppedAndCarriedHomeToWin()
+		{
+			Play.Training(7, 5);
+			Flag blue = MyTerrain.instance.BlueFlag;
+			Assert.True(WalkInto(blue.transform.position, () => Play.Me.HoldingFlag == blue));
+			Assert.Equal(1, blue.BeingHeld);
+			string hud = Play.Run("wait 1", "screen");
+			Assert.Matches("label: Blue Flag: [0-9]+ ft", hud);
+			Assert.Contains("texture: RedFace", hud);
+			Play.Run("press Fire2");
+			Assert.Null(Play.Me.HoldingFlag);
+			Assert.Equal(0, blue.BeingHeld);
+			Assert.False(blue.IsDocked);
+			Play.Run("wait 60");
+			Assert.True(WalkInto(MyTerrain.instance.BlueFlag.transform.position, () => Play.Me.HoldingFlag == blue));
+			Assert.True(WalkInto(MyTerrain.instance.RedBase.transform.position, () => MyTerrain.instance.teamWon == 1));
+			Assert.Contains("Congratulations. Your team won!", Play.Run("wait 1", "screen"));
+			Assert.True(MyTerrain.instance.RedBase.Fireworks.Play);
+		}
+
+		[Fact]
+		public void TheVictoryCameraOrbitsTheWinnersBase()
+		{
+			WinAsRed();
+			Play.Run("wait 100");
+			Vector3 camera = Play.Me.GetComponent<MouseLook>().Camera.transform.position;
+			Assert.Equal(17.4f, Flat(camera, MyTerrain.instance.RedBase.transform.position), 1);
+		}
+
+		[Fact]
+		public void OnlyALooseOwnFlagCanBeTakenAndCarriedHome()
+		{
+			Play.Training(7, 5);
+			Flag red = MyTerrain.instance.RedFlag;
+			Assert.False(WalkInto(red.transform.position, () => Play.Me.HoldingFlag != null));
+			red.SetPosition(red.transform.position + new Vector3(40, 0, 0));
+			Assert.Matches("label: Red Flag: [0-9]+ ft", Play.Run("wait 1", "screen"));
+			Assert.True(WalkInto(red.transform.position, () => Play.Me.HoldingFlag == red));
+			Assert.True(WalkInto(MyTerrain.instance.RedBase.transform.position, () => red.IsDocked));
+			Assert.Null(Play.Me.HoldingFlag);
+			Assert.Contains("label: Red Flag: On Base", Play.Run("wait 1", "screen"));
+			Assert.Equal(0, MyTerrain.instance.teamWon);
+		}
+
+		[Fact]
+		public void TheFlagClothStaysOnAMovedFlag()
+		{
+			Play.Training(7, 5);
+			Flag red = MyTerrain.instance.RedFlag;
+			Vector3 local = red.FlagCloth.transform.localPosition;
+			red.SetPosition(red.transform.position + new Vector3(50, 0, 30));
+			Play.Run("wait 2");
+			Assert.Equal(local, red.FlagCloth.transform.localPosition);
+			Assert.True(Flat(red.FlagCloth.transform.position, red.transform.position) < 1);
+		}
+
+		[Fact]
+		public void BotsTakePathsWalkJumpAndShootEnemiesInView()
+		{
+			Play.Training(7, 4);
+			PlayerController[] bots = Players().Where(p => p.IsBot).ToArray();
+			bool jumped = false;
+			for (int i = 0; i < 100; i++)
+			{
+				Play.Run("wait 1");
+				jumped |= bots.Any(b => b.fpsController.isJumping);
+			}
+			Assert.True(jumped);
+			Assert.All(bots, b => Assert.True(b.playerManager.Bot.path.vectorPath.Count >= 2));
+			Assert.Contains(bots, b => Flat(b.position, b.playerManager.Bot.SpawnPoint) > 5);
+			PlayerController enemy = bots.First(b => b.Team == 2);
+			Play.Approach(Play.Me, enemy.position, 10);
+			Play.Run("wait 5");
+			Assert.Contains(GameObject.Find("Squirt Manager").GetComponent<SquirtManager>().Squirts, s => s.Particle.Team == 2);
+		}
+
+		[Fact]
+		public void BotsAloneEndTheMatchInAWinAndStop()
+		{
+			Play.Training(10, 4);
+			Assert.Contains("found Your team lost!", Play.Run("until \"Your team lost!\" 20000"));
+			Assert.Equal(2, MyTerrain.instance.teamWon);
+			Assert.True(MyTerrain.instance.BlueBase.Fireworks.Play);
+			PlayerController bot = Players().First(p => p.IsBot);
+			Vector3 stopped = bot.position;
+			Play.Run("wait 50");
+			Assert.Equal(0f, Flat(stopped, bot.position), 2);
+		}
+
+		[Fact]
+		public void TheInGameMenuResumesTogglesAndEndsTheMatch()
+		{
+			Play.Training(7, 5);
+			string menu = Play.Run("press ToggleMenu", "screen");
+			Assert.Contains("button: Resume\nbutton: Full Screen\nbutton: End Match", menu);
+			Vector3 still = Play.Me.position;
+			Play.Run("axis Vertical 1", "wait 20", "axis Vertical 0");
+			Assert.Equal(0f, Flat(still, Play.Me.position), 2);
+			Assert.DoesNotContain("button: Resume", Play.Run("click Resume", "screen"));
+			Assert.True(Screen.lockCursor);
+			Assert.Contains("button: Window", Play.Run("press ToggleMenu", "click Full Screen", "screen"));
+			Play.Run("click End Match");
+			Assert.Equal("menu", Application.loadedLevelName);
+			Assert.True(MyTerrain.instance == null);
+			Assert.False(Screen.lockCursor);
+		}
+
+		[Fact]
+		public void SceneHelpersPinBonesScrollTheRiverAndSumWhatIsNear()
+		{
+			Play.Training(7, 5);
+			FixedBones hips = Play.Me.GetComponentInChildren<FixedBones>();
+			FixedBonesPos spine = hips.GetComponentInChildren<FixedBonesPos>();
+			hips.transform.localPosition = spine.transform.localPosition = new Vector3(5, 5, 5);
+			Play.Run("wait 1");
+			Assert.Equal(hips.Position, hips.transform.localPosition);
+			Assert.Equal(spine.Position, spine.transform.localPosition);
+
+			Material water = GameObject.Find("River").GetComponent<ScrollingUVs>().renderer.materials[0];
+			float offset = water.GetTextureOffset("_MainTex").x;
+			Play.Run("wait 50");
+			Assert.Equal(offset + 1f, water.GetTextureOffset("_MainTex").x, 3);
+
+			PlayerController bot = Players().First(p => p.IsBot);
+			bot.playerManager.Bot.enabled = false;
+			bot.fpsController.BotDir = Vector2.zero;
+			bot.position = new Vector3(500, 3, 500);
+			Play.Me.position = new Vector3(505, 3, 497);
+			Play.Run("wait 2");
+			BotReflector reflector = bot.playerManager.Bot.BotReflector;
+			Assert.True(reflector.Reflecting);
+			Assert.Equal(-5f, reflector.ReflectionValue.x, 1);
+			Assert.Equal(3f, reflector.ReflectionValue.y, 1);
+
+			string red = MyTerrain.instance.RedBase.GetComponent<UnityReferenceHelper>().GetGUID();
+			Assert.False(string.IsNullOrEmpty(red));
+			Assert.NotEqual(red, MyTerrain.instance.BlueBase.GetComponent<UnityReferenceHelper>().GetGUID());
+		}
 	}
 }
