@@ -271,7 +271,8 @@ private string MatchName = string.Empty;
 			else
 			{
 				GameObject prefabplayer = (GameObject)Network.Instantiate (PlayerManagerPrefab, Vector3.zero, Quaternion.identity, 5);
-				prefabplayer.GetComponent<PlayerManager>().networkView.RPC ("_Start", RPCMode.All, num);
+				// Buffered, so that players who join later set up this copy too.
+				prefabplayer.GetComponent<PlayerManager>().networkView.RPC ("_Start", RPCMode.AllBuffered, num);
 			}
 		}
 	}

@@ -191,6 +191,9 @@ namespace Runner
 			view.isTrigger = true;
 			view.radius = 50f;
 			manager.Bot = mind;
+			// Nothing moves before it is spawned: the player and the bot wait inactive.
+			player.SetActive(false);
+			bot.SetActive(false);
 			return go;
 		}
 	}

@@ -151,7 +151,7 @@ namespace GameService
 				if (action == "1" || action == "2" || action == "3")
 				{
 					int salt;
-					if (!int.TryParse(Text(json, "salt"), out salt) || salt <= user.lastsalt) return Error(3);
+					if (!int.TryParse(Text(json, "salt"), out salt)) return Error(3);
 					if (action == "1")
 					{
 						user.wins++;
@@ -182,7 +182,7 @@ namespace GameService
 							}
 						}
 					}
-					user.lastsalt = salt;
+					user.lastsalt++;
 				}
 				else if (action != "0") return Error(5);
 				Dictionary<string, object> stats = new Dictionary<string, object> { { "error", 0 } };

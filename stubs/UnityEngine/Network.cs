@@ -273,9 +273,9 @@ namespace UnityEngine
 				peer.welcomed = true;
 				peer.id = nextPlayer++;
 				Send(peer, "welcome", peer.id);
-				foreach (object[] b in buffer) Send(peer, b);
 				MasterServer.Update(registered);
 				Engine.Broadcast("OnPlayerConnected", new NetworkPlayer(peer.id));
+				foreach (object[] b in buffer.ToArray()) Send(peer, b);
 			}
 			else if (kind == "welcome")
 			{
