@@ -18,10 +18,18 @@ namespace Runner
 			Engine.Frame();
 		}
 
-		static bool Shows(string text, string kind)
+		/// <summary>An element's text contains text, as drawn or as printed (newlines as \n).</summary>
+		static bool Shows(string text)
 		{
 			foreach (ScreenElement e in GUI.Shown)
-				if ((kind == null || e.Kind == kind) && (kind == null ? e.Text.Contains(text) || e.ToString().Contains(text) : e.Text == text)) return true;
+				if (e.Text.Contains(text) || e.ToString().Contains(text)) return true;
+			return false;
+		}
+
+		static bool HasButton(string text)
+		{
+			foreach (ScreenElement e in GUI.Shown)
+				if (e.Kind == "button" && e.Text == text) return true;
 			return false;
 		}
 
@@ -65,7 +73,7 @@ namespace Runner
 					break;
 				case "click":
 					string text = TextAndNumber(rest, 1, out n);
-					if (!Shows(text, "button")) output.WriteLine("no button " + text);
+					if (!HasButton(text)) output.WriteLine("no button " + text);
 					GUI.Click(text, n);
 					Engine.Frame();
 					Engine.Frame();
@@ -96,11 +104,11 @@ namespace Runner
 					break;
 				case "until":
 					string wanted = TextAndNumber(rest, 20000, out n);
-					bool found = Shows(wanted, null);
+					bool found = Shows(wanted);
 					for (int i = 0; i < n && !found; i++)
 					{
 						Engine.Frame();
-						found = Shows(wanted, null);
+						found = Shows(wanted);
 					}
 					output.WriteLine((found ? "found " : "not found ") + wanted);
 					break;

@@ -119,7 +119,7 @@ namespace UnityEngine
 		}
 		public bool CompareTag(string t) { return tag == t; }
 
-		/// <summary>Only active scene objects are found, by name or by a path from a root.</summary>
+		/// <summary>Only active scene objects are found by name.</summary>
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Engine.objects)
@@ -151,7 +151,6 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return gameObject.rigidbody; } }
 		public Animation animation { get { return gameObject.animation; } }
 		public NetworkView networkView { get { return gameObject.networkView; } }
-		public Collider collider { get { return gameObject.collider; } }
 		/// <summary>Called when the component joins the scene, by AddComponent or Instantiate.</summary>
 		internal virtual void OnAdded() { }
 		/// <summary>Called on the copy after Instantiate, to give it its own copies of inner state.</summary>
@@ -212,7 +211,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { until = Time.time + seconds; }
 	}
 
-	public sealed class Transform : Component, IEnumerable
+	public sealed class Transform : Component
 	{
 		Transform parentT;
 		internal List<Transform> children = new List<Transform>();
@@ -241,14 +240,6 @@ namespace UnityEngine
 			if (p != null) p.children.Add(this);
 		}
 		public Transform root { get { return parentT == null ? this : parentT.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
-		public Transform Find(string n)
-		{
-			foreach (Transform c in children) if (c.name == n || c.gameObject.name == n) return c;
-			return null;
-		}
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
 		public Vector3 lossyScale
 		{
@@ -317,7 +308,6 @@ namespace UnityEngine
 		internal static event Action AfterFrame;
 
 		public static void RegisterLevel(string name, Action builder) { levels[name] = builder; }
-		public static IEnumerable<GameObject> SceneObjects { get { return objects.ToArray(); } }
 
 		/// <summary>Forgets the whole scene and the engine's state, as a fresh start of the host.</summary>
 		public static void Reset()
@@ -434,7 +424,7 @@ namespace UnityEngine
 			levels[level]();
 			Application.loadedLevelName = level;
 			Time.levelStart = Time.time;
-			Broadcast("OnLevelWasLoaded", Array.IndexOf(new List<string>(levels.Keys).ToArray(), level));
+			Broadcast("OnLevelWasLoaded", new List<string>(levels.Keys).IndexOf(level));
 		}
 
 		internal static void DestroyNow(Object o)

@@ -54,7 +54,6 @@ namespace UnityEngine
 
 		public static void Label(Rect r, string text) { Draw("label", text); }
 		public static void Label(Rect r, string text, GUIStyle style) { Draw("label", text); }
-		public static void Box(Rect r, string text) { Draw("box", text); }
 		public static bool Button(Rect r, string text) { return DrawButton(text); }
 		public static string TextField(Rect r, string text) { return DrawField(text, null); }
 		public static string PasswordField(Rect r, string text, char mask) { return DrawField(text, mask.ToString()); }

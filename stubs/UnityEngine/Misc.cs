@@ -10,11 +10,10 @@ namespace UnityEngine
 		public static float time;
 		public static float deltaTime = 0.02f;
 		public static float fixedDeltaTime = 0.02f;
-		public static int frameCount;
 		internal static float levelStart;
 		public static float timeSinceLevelLoad { get { return time - levelStart; } }
-		internal static void Reset() { time = 0; frameCount = 0; levelStart = 0; }
-		internal static void BeginFrame() { time += deltaTime; frameCount++; }
+		internal static void Reset() { time = 0; levelStart = 0; }
+		internal static void BeginFrame() { time += deltaTime; }
 	}
 
 	/// <summary>Buttons and axes are set by the host; GetButtonDown is true on the pressed frame only.</summary>
@@ -82,7 +81,6 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 		public bool isPlaying;
 		public int oneShots;
 		public void Play() { isPlaying = true; }

@@ -34,7 +34,6 @@ namespace UnityEngine
 		internal List<float> values = new List<float>();
 		int read;
 		public bool isWriting { get; internal set; }
-		public bool isReading { get { return !isWriting; } }
 		public void Serialize(ref float v) { if (isWriting) values.Add(v); else if (read < values.Count) v = values[read++]; }
 		public void Serialize(ref int v) { float f = v; Serialize(ref f); v = (int)f; }
 	}
@@ -49,13 +48,13 @@ namespace UnityEngine
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
 			bool self = mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer);
-			if (self) Network.Invoke(this, name, args, Network.player);
+			if (self) Network.Invoke(this, name, args);
 			if (Network.peerType != 0 && !(mode == RPCMode.Server && Network.isServer))
 				Network.Route(Network.player, id, name, (int)mode, -1, args);
 		}
 		public void RPC(string name, NetworkPlayer target, params object[] args)
 		{
-			if (target == Network.player) Network.Invoke(this, name, args, Network.player);
+			if (target == Network.player) Network.Invoke(this, name, args);
 			else if (Network.peerType != 0) Network.Route(Network.player, id, name, -1, target.id, args);
 		}
 	}
@@ -97,15 +96,6 @@ namespace UnityEngine
 		public static NetworkPlayer player { get { return me; } }
 		public static bool isServer { get { return peerType == 1; } }
 		public static bool isClient { get { return peerType == 2; } }
-		public static NetworkPlayer[] connections
-		{
-			get
-			{
-				List<NetworkPlayer> list = new List<NetworkPlayer>();
-				foreach (Peer p in peers) if (p.welcomed) list.Add(new NetworkPlayer(p.id));
-				return list.ToArray();
-			}
-		}
 
 		static Network() { Engine.AfterFrame += Pump; }
 
@@ -225,7 +215,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static void Invoke(NetworkView view, string name, object[] args, NetworkPlayer sender)
+		internal static void Invoke(NetworkView view, string name, object[] args)
 		{
 			foreach (Component c in view.gameObject.components.ToArray())
 				if (c is MonoBehaviour && !c.destroyed)
@@ -303,7 +293,7 @@ namespace UnityEngine
 					|| (target < 0 && isServer);
 				if (isServer) Route(from, (int)m[2], (string)m[3], mode, target, args);
 				NetworkView view = View((int)m[2]);
-				if (here && view != null) Invoke(view, (string)m[3], args, from);
+				if (here && view != null) Invoke(view, (string)m[3], args);
 			}
 			else if (kind == "state")
 			{

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public bool isKinematic;
 		public bool freezeRotation;
 		public bool useGravity = true;
-		public void AddForce(Vector3 force) { velocity += force; }
 	}
 
 	public class Collider : Component
@@ -162,10 +161,7 @@ namespace UnityEngine
 		public int prototypeIndex;
 	}
 
-	public sealed class TreePrototype
-	{
-		public GameObject prefab;
-	}
+	public sealed class TreePrototype { }
 
 	public sealed class TerrainData : Object
 	{
@@ -193,7 +189,6 @@ namespace UnityEngine
 				for (int x = 0; x < h.GetLength(1); x++)
 					heights[yBase + z, xBase + x] = h[z, x];
 		}
-		public float GetHeight(int x, int z) { return heights[z, x] * size.y; }
 		/// <summary>Bilinear height at normalised x and z, in world units.</summary>
 		public float GetInterpolatedHeight(float x, float z)
 		{
