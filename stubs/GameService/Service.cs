@@ -134,6 +134,14 @@ namespace GameService
 
 		static string Error(int code) { return "{\"error\":" + code + "}"; }
 
+		/// <summary>Adds change to the user's level of an attribute item (water_capacity, ...).</summary>
+		static void Raise(User user, string item, int change)
+		{
+			System.Reflection.FieldInfo field = typeof(User).GetField("att_" + item);
+			field.SetValue(user, (int)field.GetValue(user) + change);
+		}
+		static int Level(User user, string item) { return (int)typeof(User).GetField("att_" + item).GetValue(user); }
+
 		string Answer(string encrypted)
 		{
 			JsonElement json = JsonDocument.Parse(aes.Decrypt(encrypted)).RootElement;
@@ -166,7 +174,7 @@ namespace GameService
 					{
 						string item = Text(json, "item");
 						if (Array.IndexOf(Items, item) < 0 || user.attribute_points <= 0) return Error(4);
-						typeof(User).GetField("att_" + item).SetValue(user, (int)typeof(User).GetField("att_" + item).GetValue(user) + 1);
+						Raise(user, item, 1);
 						user.attribute_points--;
 					}
 					else
@@ -174,12 +182,8 @@ namespace GameService
 						User meanie = users.Find(u => u.id == Text(json, "meanie"));
 						if (meanie != null)
 						{
-							List<string> owned = new List<string>(Array.FindAll(Items, i => (int)typeof(User).GetField("att_" + i).GetValue(meanie) > 0));
-							if (owned.Count > 0)
-							{
-								string lost = "att_" + owned[random.Next(owned.Count)];
-								typeof(User).GetField(lost).SetValue(meanie, (int)typeof(User).GetField(lost).GetValue(meanie) - 1);
-							}
+							string[] owned = Array.FindAll(Items, i => Level(meanie, i) > 0);
+							if (owned.Length > 0) Raise(meanie, owned[random.Next(owned.Length)], -1);
 						}
 					}
 					user.lastsalt++;

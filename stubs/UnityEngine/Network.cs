@@ -87,7 +87,6 @@ namespace UnityEngine
 		static List<object[]> buffer = new List<object[]>();
 		static Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 		static int nextPlayer;
-		static string joinPassword;
 		static int port;
 		static HostData registered;
 
@@ -176,9 +175,8 @@ namespace UnityEngine
 			}
 			peerType = 2;
 			Interlocked.Increment(ref Engine.waitingOnIO);
-			joinPassword = password ?? string.Empty;
 			Peer server = Start(tcp, 0);
-			Send(server, "hello", joinPassword);
+			Send(server, "hello", password ?? string.Empty);
 			return NetworkConnectionError.NoError;
 		}
 
