@@ -79,15 +79,27 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 		static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-		static bool Overlap(Collider a, Collider b)
+		/// <summary>A collider as this step sees it: its body, world centre and upright shape.</summary>
+		struct Placed
 		{
-			float ra, ha, rb, hb;
-			a.Shape(a.transform.lossyScale, out ra, out ha);
-			b.Shape(b.transform.lossyScale, out rb, out hb);
-			Vector3 pa = a.transform.TransformPoint(a.center), pb = b.transform.TransformPoint(b.center);
-			float dx = pa.x - pb.x, dz = pa.z - pb.z;
-			float gap = Math.Max(0, Math.Abs(pa.y - pb.y) - ha - hb);
-			return dx * dx + dz * dz + gap * gap <= (ra + rb) * (ra + rb);
+			public Collider collider;
+			public Rigidbody body;
+			public Vector3 centre;
+			public float radius, half;
+			public Placed(Collider c)
+			{
+				collider = c;
+				body = c.attachedRigidbody;
+				centre = c.transform.TransformPoint(c.center);
+				c.Shape(c.transform.lossyScale, out radius, out half);
+			}
+		}
+
+		static bool Overlap(Placed a, Placed b)
+		{
+			float dx = a.centre.x - b.centre.x, dz = a.centre.z - b.centre.z;
+			float gap = Math.Max(0, Math.Abs(a.centre.y - b.centre.y) - a.half - b.half);
+			return dx * dx + dz * dz + gap * gap <= (a.radius + b.radius) * (a.radius + b.radius);
 		}
 
 		internal static void Step()
@@ -125,15 +137,15 @@ namespace UnityEngine
 					go.transform.position = p;
 				}
 			}
+			Placed[] placed = colliders.ConvertAll(c => new Placed(c)).ToArray();
 			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
-			for (int i = 0; i < colliders.Count; i++)
-				for (int j = i + 1; j < colliders.Count; j++)
+			for (int i = 0; i < placed.Length; i++)
+				for (int j = i + 1; j < placed.Length; j++)
 				{
-					Collider a = colliders[i], b = colliders[j];
-					if (!a.isTrigger && !b.isTrigger) continue;
-					Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-					if ((ra == null && rb == null) || ra == rb) continue;
-					if (Overlap(a, b)) now.Add((a, b));
+					Placed a = placed[i], b = placed[j];
+					if (!a.collider.isTrigger && !b.collider.isTrigger) continue;
+					if ((a.body == null && b.body == null) || a.body == b.body) continue;
+					if (Overlap(a, b)) now.Add((a.collider, b.collider));
 				}
 			foreach ((Collider, Collider) pair in now)
 			{
