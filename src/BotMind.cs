@@ -306,6 +306,9 @@ public class BotMind : MonoBehaviour {
 					} else { // Chase their flag
 						
 						bool hit = false;
+						// Every target can be too close when the flag is near where we stand, so the
+						// search stops after ten tries.
+						int tries = 0;
 						Vector3 target;
 						float s;
 						if (OurTeam == 1) // Red
@@ -326,9 +329,10 @@ public class BotMind : MonoBehaviour {
 							else if ((target - Actor.transform.position).sqrMagnitude < VisibililitySquared ) {
 								RandomDir (ref theirLastKnownDir);
 							}
-							hit = true;
+							else
+								hit = true;
 							
-						} while (!hit);
+						} while (!hit && ++tries < 10);
 						
 						GoTo (ref target);
 					}
@@ -340,6 +344,7 @@ public class BotMind : MonoBehaviour {
 					// Search for our flag
 					else {
 						bool hit = false;
+						int tries = 0;
 						
 						Vector3 target;
 						float s;
@@ -360,9 +365,10 @@ public class BotMind : MonoBehaviour {
 							else if ((target - Actor.transform.position).sqrMagnitude < VisibililitySquared ) {
 								RandomDir (ref ourLastKnownDir);
 							}
-							hit = true;
+							else
+								hit = true;
 							
-						} while (!hit);
+						} while (!hit && ++tries < 10);
 						
 						GoTo (ref target);
 					}

@@ -85,7 +85,7 @@
                  if (dt == 0) 
                      rotationVelocity = Vector2.zero; 
                  else 
-                     rotationVelocity = new Vector2((rotationX - lastRotationX) / dt, (rotationY - lastRotationY) / dt); 
+                     rotationVelocity = new Vector2(Mathf.DeltaAngle(lastRotationX, rotationX) / dt, (rotationY - lastRotationY) / dt); 
  
                  lastRotationX = rotationX; 
                  lastRotationY = rotationY; 

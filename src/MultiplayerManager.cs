@@ -944,8 +944,14 @@ private string MatchName = string.Empty;
 	}
 	
 	[RPC]
-	public void Server_RequestTeam (NetworkPlayer player, int team)
+	public void Server_RequestTeam (NetworkPlayer player, int team, NetworkMessageInfo info)
 	{
+		// A player may only ask for its own team. The server's own call passes an empty info,
+		// which names the server.
+		if (info.sender != player)
+		{
+			return;
+		}
 		if (team != 0 && team != 1 && team != 2)
 		{
 			return;
@@ -1030,7 +1036,7 @@ private string MatchName = string.Empty;
 		{
 			if (Network.isServer)
 			{
-				Server_RequestTeam (Network.player, value);
+				Server_RequestTeam (Network.player, value, new NetworkMessageInfo ());
 			}
 			else
 			{
@@ -1049,7 +1055,7 @@ private string MatchName = string.Empty;
 	{
 		if (Network.isServer)
 		{
-			Server_SendMessage (Network.player, str);
+			Server_SendMessage (Network.player, str, new NetworkMessageInfo ());
 		}
 		else
 		{
@@ -1058,9 +1064,10 @@ private string MatchName = string.Empty;
 	}
 	
 	[RPC]
-	public void Server_SendMessage (NetworkPlayer player, string str)
+	public void Server_SendMessage (NetworkPlayer player, string str, NetworkMessageInfo info)
 	{
-		if (IsMatchStarted)
+		// A player may only speak under its own name, as in Server_RequestTeam.
+		if (IsMatchStarted || info.sender != player)
 		{
 			return;
 		}

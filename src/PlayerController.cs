@@ -72,8 +72,8 @@ public class PlayerController : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Bots lose their camera. The local human hides their own body and head. Remote players lose
-	/// their camera and become kinematic, so only synced positions move them.
+	/// Bots lose their camera. The local human hides their own body and head. Remote players and
+	/// bots lose their camera and become kinematic, so only synced positions move them.
 	/// </summary>
 	public void SetLocalPlayer(bool local, bool bot) {
 		IsLocalPlayer = local;
@@ -90,6 +90,7 @@ public class PlayerController : MonoBehaviour
 		
 		if (bot) {
 			MainCamera.gameObject.SetActive(false);
+			if (!local) rigidbody.isKinematic = true;
 		} else if (local) {
 			Body.SetActive(false);
 			Head.SetActive(false);
@@ -100,15 +101,18 @@ public class PlayerController : MonoBehaviour
 		}
 	}
 	
+	void Update() {
+		// A button-down lasts one rendered frame, which may run no physics step, so it is read here.
+		if (IsLocalPlayer && !m_won && MultiplayerManager.instance.ShowMenu == false && !IsBot && Input.GetButtonDown("Fire2")) {
+			DropObject();
+		}
+	}
+	
 	void FixedUpdate() {
-		// Once the match is won, input and shooting stop for this player.
-		if (m_won) return;
-		
-		if (IsLocalPlayer) {
+		// Once the match is won, input stops for this player and ShootController ends its stream
+		// and sound.
+		if (IsLocalPlayer && !m_won) {
 			LastVelocity = fpsController.Velocity;
-			if (MultiplayerManager.instance.ShowMenu == false && !IsBot && Input.GetButtonDown("Fire2")) {
-				DropObject();
-			}
 		}
 		ShootController();
 	}

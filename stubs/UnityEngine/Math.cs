@@ -237,6 +237,14 @@ namespace UnityEngine
 		public static int RoundToInt(float a) { return (int)Math.Round(a); }
 		public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
+		/// <summary>The shortest turn in degrees from current to target, from -180 to 180.</summary>
+		public static float DeltaAngle(float current, float target)
+		{
+			float d = (target - current) % 360f;
+			if (d > 180f) d -= 360f;
+			else if (d <= -180f) d += 360f;
+			return d;
+		}
 	}
 
 	public struct Color

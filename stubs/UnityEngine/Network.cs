@@ -48,13 +48,13 @@ namespace UnityEngine
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
 			bool self = mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && Network.isServer);
-			if (self) Network.Invoke(this, name, args);
+			if (self) Network.Invoke(this, name, args, Network.player);
 			if (Network.peerType != 0 && !(mode == RPCMode.Server && Network.isServer))
 				Network.Route(Network.player, id, name, (int)mode, -1, args);
 		}
 		public void RPC(string name, NetworkPlayer target, params object[] args)
 		{
-			if (target == Network.player) Network.Invoke(this, name, args);
+			if (target == Network.player) Network.Invoke(this, name, args, Network.player);
 			else if (Network.peerType != 0) Network.Route(Network.player, id, name, -1, target.id, args);
 		}
 	}
@@ -213,14 +213,18 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal static void Invoke(NetworkView view, string name, object[] args)
+		/// <summary>Runs the RPC; a method with one more parameter, a NetworkMessageInfo, gets the sender in it.</summary>
+		internal static void Invoke(NetworkView view, string name, object[] args, NetworkPlayer sender)
 		{
+			object[] withInfo = new object[args.Length + 1];
+			args.CopyTo(withInfo, 0);
+			withInfo[args.Length] = new NetworkMessageInfo { sender = sender };
 			foreach (Component c in view.gameObject.components.ToArray())
 				if (c is MonoBehaviour && !c.destroyed)
 					foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-						if (m.Name == name && m.GetParameters().Length == args.Length)
+						if (m.Name == name && (m.GetParameters().Length == args.Length || m.GetParameters().Length == withInfo.Length && m.GetParameters()[args.Length].ParameterType == typeof(NetworkMessageInfo)))
 						{
-							try { m.Invoke(c, args); }
+							try { m.Invoke(c, m.GetParameters().Length == args.Length ? args : withInfo); }
 							catch (TargetInvocationException e) { Debug.Log(e.InnerException); }
 							return;
 						}
@@ -286,12 +290,13 @@ namespace UnityEngine
 				object[] args = new object[m.Length - 6];
 				Array.Copy(m, 6, args, 0, args.Length);
 				int mode = (int)m[4], target = (int)m[5];
-				NetworkPlayer from = new NetworkPlayer((int)m[1]);
+				// The server knows a client's messages by their connection, not by what they claim.
+				NetworkPlayer from = new NetworkPlayer(isServer ? peer.id : (int)m[1]);
 				bool here = isClient || target == me.id || (target < 0 && mode != (int)RPCMode.Others && mode != (int)RPCMode.OthersBuffered)
 					|| (target < 0 && isServer);
 				if (isServer) Route(from, (int)m[2], (string)m[3], mode, target, args);
 				NetworkView view = View((int)m[2]);
-				if (here && view != null) Invoke(view, (string)m[3], args);
+				if (here && view != null) Invoke(view, (string)m[3], args, from);
 			}
 			else if (kind == "state")
 			{

@@ -72,6 +72,9 @@ namespace Game.Tests
 			Assert.True(me.LocalWeapon.audio.isPlaying);
 			Assert.True(me.WaterInGun < water);
 			Assert.Contains("texture: WaterBarEmpty", Play.Run("release Fire1", "screen"));
+			me.rotation = new Vector2(359, 0);
+			Play.Run("axis Mouse X 0.2", "wait 2", "axis Mouse X 0");
+			Assert.Equal(150f, me.RotationVelocity.x, 1);
 		}
 
 		[Fact]
@@ -222,6 +225,31 @@ namespace Game.Tests
 			Play.Approach(Play.Me, enemy.position, 10);
 			Play.Run("wait 5");
 			Assert.Contains(GameObject.Find("Squirt Manager").GetComponent<SquirtManager>().Squirts, s => s.Particle.Team == 2);
+		}
+
+		[Fact]
+		public void BotsLookForALooseFlagAwayFromWhereTheyStand()
+		{
+			Play.Training(7, 5);
+			PlayerController bot = Players().First(p => p.IsBot);
+			BotMind mind = bot.playerManager.Bot;
+			Flag red = MyTerrain.instance.RedFlag, blue = MyTerrain.instance.BlueFlag;
+			red.SetPosition(red.transform.position + new Vector3(40, 0, 0));
+			// An attacker chasing their flag, then a defender searching for ours from near their base.
+			foreach (bool opposing in new[] { true, false })
+			{
+				if (!opposing)
+				{
+					blue.SetPosition(blue.transform.position + new Vector3(40, 0, 0));
+					bot.position = MyTerrain.instance.RedBase.transform.position + new Vector3(-30, 1, 0);
+				}
+				Play.Run("wait 1");
+				mind.StartMatch(2, bot.gameObject);
+				mind.Opposing = opposing;
+				mind.Switcher = false;
+				Play.Run("wait 1");
+				Assert.True(Flat(mind.path.vectorPath.Last(), bot.position) > 100);
+			}
 		}
 
 		[Fact]
