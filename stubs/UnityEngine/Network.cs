@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 
 namespace UnityEngine
@@ -220,14 +219,7 @@ namespace UnityEngine
 			args.CopyTo(withInfo, 0);
 			withInfo[args.Length] = new NetworkMessageInfo { sender = sender };
 			foreach (Component c in view.gameObject.components.ToArray())
-				if (c is MonoBehaviour && !c.destroyed)
-					foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-						if (m.Name == name && (m.GetParameters().Length == args.Length || m.GetParameters().Length == withInfo.Length && m.GetParameters()[args.Length].ParameterType == typeof(NetworkMessageInfo)))
-						{
-							try { m.Invoke(c, m.GetParameters().Length == args.Length ? args : withInfo); }
-							catch (TargetInvocationException e) { Debug.Log(e.InnerException); }
-							return;
-						}
+				if (c is MonoBehaviour && !c.destroyed && (Engine.Send(c, name, args) || Engine.Send(c, name, withInfo))) return;
 		}
 
 		/// <summary>An RPC leaving this peer, or arriving at the server: run where it is meant, pass it on.</summary>
