@@ -60,16 +60,14 @@ public class MyTerrain : MonoBehaviour
 		float MaximumHillHeight;
 		float terrainElevation;
 		float terrainInterpolatedHeight;
-		float platformPadding;
 		Vector2 bluePos, redPos;
 		float tryX, tryY, tryDist, tryHeight;
 		int treeCheckTries;
 		bool treeAdded;
 		GameObject mouse;
 		
-		MyTerrain gs = this;
 		BlueFlagDist = 0f;
-		gs.RedFlagDist = 0f;
+		RedFlagDist = 0f;
 		
         // Midpoint-displacement heightmap. With heightmapWidth 513, hillSize is 128, so there are
         // seed points at columns 0, 128, 256, 384 and 512.
@@ -163,35 +161,29 @@ public class MyTerrain : MonoBehaviour
 		
 		// build the blue base
 		GameObject tempBase = (GameObject)Instantiate(Base);
-		// These values are normalised terrain coordinates (0..1), not heights. They are scaled by
-		// 1000 below to give world units.
-		terrainInterpolatedHeight = UnityEngine.Random.Range(0.1f, 0.9f);
+		// These values are normalised terrain coordinates (0..1). They are scaled by 1000 below to
+		// give world units.
+		px = UnityEngine.Random.Range(0.1f, 0.9f);
 		// Blue's z range is 0.1..0.3 and red's is 0.7..0.9, which puts the bases on opposite sides
 		// of the valley.
-		platformPadding = UnityEngine.Random.Range(0.1f, 0.3f);
-		bluePos = new Vector2(terrainInterpolatedHeight, platformPadding);
+		py = UnityEngine.Random.Range(0.1f, 0.3f);
+		bluePos = new Vector2(px, py);
 		
-		px = terrainInterpolatedHeight;
-		py = platformPadding;
 		terrainElevation = tData.GetInterpolatedHeight(px, py);
 		// The base sits 3 units above the sampled ground.
-		float waterLevel = terrainElevation + 3;
-		Vector3 myPos = new Vector3(terrainInterpolatedHeight * 1000, waterLevel, platformPadding * 1000);
+		Vector3 myPos = new Vector3(px * 1000, terrainElevation + 3, py * 1000);
 		tempBase.transform.position = myPos;
 		blueBase = myPos;
 		BlueBase = tempBase.GetComponent<Base>();
 		
 		// build the red base
 		tempBase = (GameObject)Instantiate(Base);
-		terrainInterpolatedHeight = UnityEngine.Random.Range(0.1f, 0.9f);
-		platformPadding = UnityEngine.Random.Range(0.7f, 0.9f);
-		redPos = new Vector2(terrainInterpolatedHeight, platformPadding);
+		px = UnityEngine.Random.Range(0.1f, 0.9f);
+		py = UnityEngine.Random.Range(0.7f, 0.9f);
+		redPos = new Vector2(px, py);
 		
-		px = terrainInterpolatedHeight;
-		py = platformPadding;
 		terrainElevation = tData.GetInterpolatedHeight(px, py);
-		waterLevel = terrainElevation + 3;
-		myPos = new Vector3(terrainInterpolatedHeight * 1000, waterLevel, platformPadding * 1000);
+		myPos = new Vector3(px * 1000, terrainElevation + 3, py * 1000);
 		tempBase.transform.position = myPos;
 		redBase = myPos;
 		RedBase = tempBase.GetComponent<Base>();
@@ -281,8 +273,7 @@ public class MyTerrain : MonoBehaviour
 				
 			terrainInterpolatedHeight = tData.GetInterpolatedHeight(px, py);
 			
-			waterLevel = terrainInterpolatedHeight + 0.1f;
-			mouse.transform.position = new Vector3(px * 1000, waterLevel, py * 1000);
+			mouse.transform.position = new Vector3(px * 1000, terrainInterpolatedHeight + 0.1f, py * 1000);
 			mouse.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
 			
 		}
@@ -307,17 +298,17 @@ public class MyTerrain : MonoBehaviour
 	{
 		points = new GameObject[16];
 		
-	    int num = 16;
+	    int count = 16;
 		float radius = 15f;
 		// Blue spawns are turned -90° and red spawns +90° around Y.
 		Quaternion rotation = Quaternion.Euler(0f, faceZ ? -90f : 90f, 0f);
 		
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
         {
-	        float num2 = ((float) i) / ((float) num);
-	        float f = num2 * 3.1415927f * 2f;
-	        float x = pBase.x + (radius * Mathf.Cos(f));
-	        float z = pBase.z + (radius * Mathf.Sin(f));
+	        float fraction = (float) i / count;
+	        float angle = fraction * Mathf.PI * 2f;
+	        float x = pBase.x + (radius * Mathf.Cos(angle));
+	        float z = pBase.z + (radius * Mathf.Sin(angle));
 			
 			GameObject spawn;
 			spawn = new GameObject();
@@ -344,10 +335,10 @@ public class MyTerrain : MonoBehaviour
 			redFlagString = "Red Flag: On Base";
 		else {
 			Vector3 redFlagPos = RedFlag.transform.position;
-			Vector3 redBasePos = BlueBase.transform.position;
+			Vector3 blueBasePos = BlueBase.transform.position;
 			// A loose red flag's distance is measured in the XZ plane to the blue base, where it
 			// must be carried. The same applies to the blue flag and the red base below.
-			RedFlagDist = new Vector2(redFlagPos.x - redBasePos.x, redFlagPos.z - redBasePos.z).magnitude;
+			RedFlagDist = new Vector2(redFlagPos.x - blueBasePos.x, redFlagPos.z - blueBasePos.z).magnitude;
 			redFlagString = "Red Flag: " + Mathf.RoundToInt(RedFlagDist) + " ft";
 			if (RedFlag.BeingHeld > 0) {
 				Texture circleTexture;
@@ -366,8 +357,8 @@ public class MyTerrain : MonoBehaviour
 			blueFlagString = "Blue Flag: On Base";
 		else {
 			Vector3 blueFlagPos = BlueFlag.transform.position;
-			Vector3 blueBasePos = RedBase.transform.position;
-			BlueFlagDist = new Vector2(blueFlagPos.x - blueBasePos.x, blueFlagPos.z - blueBasePos.z).magnitude;
+			Vector3 redBasePos = RedBase.transform.position;
+			BlueFlagDist = new Vector2(blueFlagPos.x - redBasePos.x, blueFlagPos.z - redBasePos.z).magnitude;
 			blueFlagString = "Blue Flag: " + Mathf.RoundToInt(BlueFlagDist) + " ft";
 			if (BlueFlag.BeingHeld > 0) {
 				Texture circleTexture;
@@ -379,8 +370,8 @@ public class MyTerrain : MonoBehaviour
 			}
 		}
 		
-		float textWidth = w - 210 - 10;
-		GUI.Label(new Rect(textWidth, 10, 210, 30), redFlagString, topRightRedTextStyle);
-		GUI.Label(new Rect(textWidth, 10 + 35, 210, 30), blueFlagString, topRightBlueTextStyle);
+		float textLeft = w - 210 - 10;
+		GUI.Label(new Rect(textLeft, 10, 210, 30), redFlagString, topRightRedTextStyle);
+		GUI.Label(new Rect(textLeft, 10 + 35, 210, 30), blueFlagString, topRightBlueTextStyle);
 	}
 }
