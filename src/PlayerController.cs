@@ -138,20 +138,20 @@ public class PlayerController : MonoBehaviour
 		if (MyTerrain.instance == null) return;
 		if (team != 1 && team != 2) return;
 		
-		Flag flagStruct;
+		Flag flag;
 		if (team == 1) {
-			flagStruct = MyTerrain.instance.RedFlag.GetComponent<Flag>();
+			flag = MyTerrain.instance.RedFlag;
 		} else {
-			flagStruct = MyTerrain.instance.BlueFlag.GetComponent<Flag>();
+			flag = MyTerrain.instance.BlueFlag;
 		}
 		// The flag is parented to the left hand, so it follows the carrier until DropFlag detaches
 		// it.
-		flagStruct.transform.parent = LeftHand.transform;
-		flagStruct.transform.localPosition = new Vector3(-0.01152025f, 0.01454437f, -0.04765381f);
-		flagStruct.transform.localEulerAngles = new Vector3(-76.7074f, -0.0001220703f, 0.0001220703f);
-		HoldingFlag = flagStruct;
+		flag.transform.parent = LeftHand.transform;
+		flag.transform.localPosition = new Vector3(-0.01152025f, 0.01454437f, -0.04765381f);
+		flag.transform.localEulerAngles = new Vector3(-76.7074f, -0.0001220703f, 0.0001220703f);
+		HoldingFlag = flag;
 		
-		flagStruct.PickUpByPlayer(Team, this);
+		flag.PickUpByPlayer(Team, this);
 	}
 	
 	public void DropFlag() {
@@ -174,13 +174,13 @@ public class PlayerController : MonoBehaviour
 			if (!IsBot) {
 				// The analog axis is scaled by 15 per step. The buttons are used only when the
 				// axis reads 0, giving ±1 per step.
-				float axis_T = MultiplayerManager.instance.ShowMenu ? 0 : Input.GetAxis("WaterPressure") * 15f;
-				if (axis_T == 0 && !MultiplayerManager.instance.ShowMenu) {
-					if (Input.GetButton("IncreaseWaterPressure")) axis_T += 1f;
-					if (Input.GetButton("DecreaseWaterPressure")) axis_T -= 1f;
+				float pressureChange = MultiplayerManager.instance.ShowMenu ? 0 : Input.GetAxis("WaterPressure") * 15f;
+				if (pressureChange == 0 && !MultiplayerManager.instance.ShowMenu) {
+					if (Input.GetButton("IncreaseWaterPressure")) pressureChange += 1f;
+					if (Input.GetButton("DecreaseWaterPressure")) pressureChange -= 1f;
 				}
-				if (axis_T != 0) {
-					WaterGunPressure += axis_T;
+				if (pressureChange != 0) {
+					WaterGunPressure += pressureChange;
 					// Pressure is kept within 5..WaterGunMaxPressure. The HUD slider assumes this
 					// range.
 					if (WaterGunPressure < 5)
