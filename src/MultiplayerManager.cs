@@ -368,14 +368,14 @@ private string MatchName = string.Empty;
 	{
 		if (player == MyPlayer.PlayerNetwork)
 		{
-			MPPlayer oldnetwork = GetPlayer (playerNo);
+			MPPlayer pl = GetPlayer (playerNo);
 			if (SinglePlayer)
 			{
-				oldnetwork.PlayerManager.Client_Spawned (position, rotation, team);
+				pl.PlayerManager.Client_Spawned (position, rotation, team);
 			}
 			else
 			{
-				oldnetwork.PlayerManager.networkView.RPC ("Client_Spawned", RPCMode.All, position, rotation, team);
+				pl.PlayerManager.networkView.RPC ("Client_Spawned", RPCMode.All, position, rotation, team);
 			}
 		}
 	}
@@ -454,15 +454,15 @@ private string MatchName = string.Empty;
 		int bluespawn = 0;
 		foreach (MPPlayer p in PlayerList)
 		{
-			Transform special = null;
+			Transform spawnPoint = null;
 			if (p.PlayerTeam == 1)
 			{
-				special = RedPoints [redspawn].transform;
+				spawnPoint = RedPoints [redspawn].transform;
 				++redspawn;
 			}
 			else if (p.PlayerTeam == 2)
 			{
-				special = BluePoints [bluespawn].transform;
+				spawnPoint = BluePoints [bluespawn].transform;
 				++bluespawn;
 			}
 			else
@@ -471,11 +471,11 @@ private string MatchName = string.Empty;
 			}
 			if (SinglePlayer)
 			{
-				Client_SpawnPlayer (p.PlayerNetwork, special.localPosition, special.localRotation, p.PlayerTeam, p.PlayerNumber);
+				Client_SpawnPlayer (p.PlayerNetwork, spawnPoint.localPosition, spawnPoint.localRotation, p.PlayerTeam, p.PlayerNumber);
 			}
 			else
 			{
-				networkView.RPC ("Client_SpawnPlayer", RPCMode.All, p.PlayerNetwork, special.localPosition, special.localRotation, p.PlayerTeam, p.PlayerNumber);
+				networkView.RPC ("Client_SpawnPlayer", RPCMode.All, p.PlayerNetwork, spawnPoint.localPosition, spawnPoint.localRotation, p.PlayerTeam, p.PlayerNumber);
 			}
 		}
 	}
@@ -580,39 +580,39 @@ private string MatchName = string.Empty;
 	{
 		Flag redf = MyTerrain.instance.RedFlag;
 		Flag bluef = MyTerrain.instance.BlueFlag;
-		int redplay;
-		int blueplay;
+		int redFlagPlayer;
+		int blueFlagPlayer;
 		if (redf.IsDocked)
 		{
-			redplay = -2;
+			redFlagPlayer = -2;
 		}
 		else if (redf.BeingHeld != 0 && redf.Holder != null)
 		{
-			redplay = redf.Holder.PlayerNumber;
+			redFlagPlayer = redf.Holder.PlayerNumber;
 		}
 		else
 		{
-			redplay = -1;
+			redFlagPlayer = -1;
 		}
 		if (bluef.IsDocked)
 		{
-			blueplay = -2;
+			blueFlagPlayer = -2;
 		}
 		else if (bluef.BeingHeld != 0 && bluef.Holder != null)
 		{
-			blueplay = bluef.Holder.PlayerNumber;
+			blueFlagPlayer = bluef.Holder.PlayerNumber;
 		}
 		else
 		{
-			blueplay = -1;
+			blueFlagPlayer = -1;
 		}
 		if (SinglePlayer)
 		{
-			Client_UpdateFlags (redplay, blueplay, redf.transform.position, bluef.transform.position);
+			Client_UpdateFlags (redFlagPlayer, blueFlagPlayer, redf.transform.position, bluef.transform.position);
 		}
 		else
 		{
-			networkView.RPC ("Client_UpdateFlags", RPCMode.Others, redplay, blueplay, redf.transform.position, bluef.transform.position);
+			networkView.RPC ("Client_UpdateFlags", RPCMode.Others, redFlagPlayer, blueFlagPlayer, redf.transform.position, bluef.transform.position);
 		}
 	}
 	
@@ -797,7 +797,7 @@ private string MatchName = string.Empty;
 			int curlevel = userStatistics.level;
 			int winsthislevel = userStatistics.winsthislevel;
 			int winstonextlevel = curlevel + 1;
-			float starLevel = 0.325f + ((float)winsthislevel / (float)winstonextlevel) * 0.6355f;
+			float starLevel = 0.325f + ((float)winsthislevel / winstonextlevel) * 0.6355f;
 			float starHeight = 64f;
 			float starWidth = starHeight * (1097f/459f);
 			float starX = logoWidth + Screen.width * 0.015f + 10;
