@@ -247,8 +247,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_Main()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		// Centres the fixed-size backdrop. For example, at a width of 1024: 512 - 216.5 = 295.5,
 		// which rounds to 296. Rounding keeps the texture on whole pixels.
@@ -358,8 +358,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_Host()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 426f / 2f);
 		float top = Mathf.Round(centerheight - 322f / 2f);
@@ -404,8 +404,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_Lobby()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 444f / 2f);
 		// The extra -25 shifts this taller backdrop up so the Start/Disconnect row at top + 450
@@ -547,8 +547,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Join()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 436 / 2f);
 		float top = Mathf.Round(centerheight - 331 / 2f);
@@ -643,8 +643,8 @@ public class MenuManager : MonoBehaviour
 		}
 		
 		
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -675,8 +675,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_NoTeam()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -696,8 +696,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Disconnected()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -719,8 +719,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Help()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 447f / 2f);
 		float top = Mathf.Round(centerheight - 234f / 2f);
@@ -729,32 +729,32 @@ public class MenuManager : MonoBehaviour
 		
 		// Each help entry uses this width. The scroll view gets 25 more to leave room for the
 		// vertical scrollbar.
-		float helportcwidth = 397;
+		float helpEntryWidth = 397;
 		
 		GUILayout.BeginArea(new Rect(left + 15, top + 15, 427, 169));
-		HelpScroll = GUILayout.BeginScrollView(HelpScroll, false, true, GUILayout.MaxWidth(helportcwidth + 25));
-		GUILayout.Box("Objective:", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Find and steal the other team's flag from across the river and return it to your base.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Upon winning a match you will earn a point. Fill up your points bar to be upgraded to the next level, which will earn you attribute points that you can spend to upgrade your character!", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("It is better to lose a match than to leave early. Quitting a match in progress will subtract a random attribute point from your character.", lobbyText, GUILayout.Width(helportcwidth));
+		HelpScroll = GUILayout.BeginScrollView(HelpScroll, false, true, GUILayout.MaxWidth(helpEntryWidth + 25));
+		GUILayout.Box("Objective:", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Find and steal the other team's flag from across the river and return it to your base.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Upon winning a match you will earn a point. Fill up your points bar to be upgraded to the next level, which will earn you attribute points that you can spend to upgrade your character!", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("It is better to lose a match than to leave early. Quitting a match in progress will subtract a random attribute point from your character.", lobbyText, GUILayout.Width(helpEntryWidth));
 		
-		GUILayout.Box("Training:", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Training provides you with the opportunity to play against computer bots, so that you may learn the basics of the gameplay before you play against real people.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Wins in training mode are not recorded, and there is also no punishment for forfeiting a training match.", lobbyText, GUILayout.Width(helportcwidth));
+		GUILayout.Box("Training:", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Training provides you with the opportunity to play against computer bots, so that you may learn the basics of the gameplay before you play against real people.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Wins in training mode are not recorded, and there is also no punishment for forfeiting a training match.", lobbyText, GUILayout.Width(helpEntryWidth));
 		
-		GUILayout.Box("Controls:", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Use the scroll wheel (or [Q] and [E]) to change your watergun's pressure.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Left click to shoot your watergun. Walk through water to refill your gun.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Run over a flag to pick it up. Right click or press [ALT] to drop the flag.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Press [ESCAPE] to access the menu while playing.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Use [W][A][S][D] to move and [SPACE] to jump.", lobbyText, GUILayout.Width(helportcwidth));
+		GUILayout.Box("Controls:", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Use the scroll wheel (or [Q] and [E]) to change your watergun's pressure.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Left click to shoot your watergun. Walk through water to refill your gun.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Run over a flag to pick it up. Right click or press [ALT] to drop the flag.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Press [ESCAPE] to access the menu while playing.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Use [W][A][S][D] to move and [SPACE] to jump.", lobbyText, GUILayout.Width(helpEntryWidth));
 		
-		GUILayout.Box("Hosting a game:", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("Hosting a game requires access to port 19322.", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("There needs to be at least one player on either end to start a match.", lobbyText, GUILayout.Width(helportcwidth));
+		GUILayout.Box("Hosting a game:", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("Hosting a game requires access to port 19322.", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("There needs to be at least one player on either end to start a match.", lobbyText, GUILayout.Width(helpEntryWidth));
 		
-		GUILayout.Box("Credits:", lobbyText, GUILayout.Width(helportcwidth));
-		GUILayout.Box("A big thank you to Unity and the Asset Store that made this game possible, and the amazing sound effects on SoundBible.com and FreeSFX.co.uk.", lobbyText, GUILayout.Width(helportcwidth));
+		GUILayout.Box("Credits:", lobbyText, GUILayout.Width(helpEntryWidth));
+		GUILayout.Box("A big thank you to Unity and the Asset Store that made this game possible, and the amazing sound effects on SoundBible.com and FreeSFX.co.uk.", lobbyText, GUILayout.Width(helpEntryWidth));
 		GUILayout.EndScrollView();
 		GUILayout.EndArea();
 		
@@ -771,8 +771,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_LostPoint()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -794,8 +794,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_KilledServer()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -823,8 +823,8 @@ public class MenuManager : MonoBehaviour
 	/// </summary>
 	public void Menu_Error()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -840,8 +840,8 @@ public class MenuManager : MonoBehaviour
 	
 	public void Menu_DownloadStatistics()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -857,8 +857,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Loading()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -886,8 +886,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Training()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
@@ -931,8 +931,8 @@ public class MenuManager : MonoBehaviour
 	
 	private void Menu_Login()
 	{
-		float centerwidth = (float)Screen.width / 2f;
-		float centerheight = (float)Screen.height / 2f;
+		float centerwidth = Screen.width / 2f;
+		float centerheight = Screen.height / 2f;
 		
 		float left = Mathf.Round(centerwidth - 298f / 2f);
 		float top = Mathf.Round(centerheight - 156f / 2f);
