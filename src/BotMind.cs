@@ -6,7 +6,7 @@ public class BotMind : MonoBehaviour {
 	/// <summary>
 	/// A 100 unit range, squared so it can be compared with sqrMagnitude without a square root.
 	/// </summary>
-	const float VisibililitySquared = 100 * 100;
+	const float VisibilitySquared = 100 * 100;
 	GameObject Actor;
 	RigidBodyFPSController FPSController;
 	MouseLook MouseLook;
@@ -91,7 +91,7 @@ public class BotMind : MonoBehaviour {
 
 		closestOpponent = null;
 		closestOpponentDistSqr = 0;
-		closestOpponentDirection = Vector2.zero;
+		closestOpponentDirection = Vector3.zero;
 
 		Actor = actor;
 		FPSController = actor.GetComponent<RigidBodyFPSController> ();
@@ -282,7 +282,7 @@ public class BotMind : MonoBehaviour {
 							// If too close to a tmp position, repick
 							if (hasTmpGoToPos) {
 								// Within 100 units of the random target, pick a new one.
-								if ((tmpGoToPos - Actor.transform.position).sqrMagnitude < VisibililitySquared) {
+								if ((tmpGoToPos - Actor.transform.position).sqrMagnitude < VisibilitySquared) {
 									hasTmpGoToPos = false;
 								}
 							}
@@ -326,7 +326,7 @@ public class BotMind : MonoBehaviour {
 								RandomDir (ref theirLastKnownDir);
 							}
 							// Too close
-							else if ((target - Actor.transform.position).sqrMagnitude < VisibililitySquared ) {
+							else if ((target - Actor.transform.position).sqrMagnitude < VisibilitySquared ) {
 								RandomDir (ref theirLastKnownDir);
 							}
 							else
@@ -362,7 +362,7 @@ public class BotMind : MonoBehaviour {
 								RandomDir (ref ourLastKnownDir);
 							}
 							// Too close
-							else if ((target - Actor.transform.position).sqrMagnitude < VisibililitySquared ) {
+							else if ((target - Actor.transform.position).sqrMagnitude < VisibilitySquared ) {
 								RandomDir (ref ourLastKnownDir);
 							}
 							else
