@@ -182,7 +182,8 @@ namespace UnityEngine
 		public Vector3 size = new Vector3(1000, 50, 1000);
 		public int alphamapResolution = 128;
 		public int alphamapLayers = 2;
-		public TreeInstance[] treeInstances = new TreeInstance[0];
+		internal List<TreeInstance> trees = new List<TreeInstance>();
+		public TreeInstance[] treeInstances { get { return trees.ToArray(); } set { trees = new List<TreeInstance>(value); } }
 		public TreePrototype[] treePrototypes = new TreePrototype[0];
 
 		public TerrainData(int heightmapResolution)
@@ -241,12 +242,7 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public void AddTreeInstance(TreeInstance tree)
-		{
-			List<TreeInstance> list = new List<TreeInstance>(terrainData.treeInstances);
-			list.Add(tree);
-			terrainData.treeInstances = list.ToArray();
-		}
+		public void AddTreeInstance(TreeInstance tree) { terrainData.trees.Add(tree); }
 		public void Flush() { }
 		public float SampleHeight(Vector3 world)
 		{
