@@ -8,13 +8,6 @@ namespace Game.Tests
 	/// <summary>A training match in ForestScene, played through the runner.</summary>
 	public class MatchTests
 	{
-		static PlayerController[] Players()
-		{
-			return Object.FindObjectsOfType(typeof(PlayerController)).Cast<PlayerController>().ToArray();
-		}
-
-		static float Flat(Vector3 a, Vector3 b) { return new Vector2(a.x - b.x, a.z - b.z).magnitude; }
-
 		[Fact]
 		public void StartTrainingBuildsTheMapAndSpawnsEvenTeams()
 		{
@@ -26,13 +19,13 @@ namespace Game.Tests
 			Assert.Contains("Find and steal the blue flag from across the river and return it to our base.", hud);
 			Assert.Contains("texture: WaterBarFilled", hud);
 			Assert.Contains("texture: WaterPressure", hud);
-			PlayerController[] players = Players();
+			PlayerController[] players = Play.Players();
 			Assert.Equal(6, players.Count(p => p.Team == 1));
 			Assert.Equal(6, players.Count(p => p.Team == 2));
 			foreach (PlayerController p in players)
 			{
 				Base home = p.Team == 1 ? MyTerrain.instance.RedBase : MyTerrain.instance.BlueBase;
-				Assert.InRange(Flat(p.position, home.transform.position), 14.9f, 15.1f);
+				Assert.InRange(Play.Flat(p.position, home.transform.position), 14.9f, 15.1f);
 			}
 		}
 
@@ -113,7 +106,7 @@ namespace Game.Tests
 		{
 			Play.Training(7, 5);
 			PlayerController me = Play.Me;
-			PlayerController bot = Players().First(p => p.Team == 2);
+			PlayerController bot = Play.Players().First(p => p.Team == 2);
 			bot.playerManager.Bot.enabled = false;
 			bot.fpsController.BotDir = Vector2.zero;
 			bot.GrabFlag(1);
@@ -129,7 +122,7 @@ namespace Game.Tests
 		/// <summary>You walk from 8 units short of the target towards it until done, at most 3 s.</summary>
 		static bool WalkInto(Vector3 target, System.Func<bool> done)
 		{
-			foreach (PlayerController bot in Players().Where(p => p.IsBot))
+			foreach (PlayerController bot in Play.Players().Where(p => p.IsBot))
 			{
 				bot.playerManager.Bot.enabled = false;
 				bot.fpsController.BotDir = Vector2.zero;
@@ -177,7 +170,7 @@ namespace Game.Tests
 			WinAsRed();
 			Play.Run("wait 100");
 			Vector3 camera = Play.Me.GetComponent<MouseLook>().Camera.transform.position;
-			Assert.Equal(17.4f, Flat(camera, MyTerrain.instance.RedBase.transform.position), 1);
+			Assert.Equal(17.4f, Play.Flat(camera, MyTerrain.instance.RedBase.transform.position), 1);
 		}
 
 		[Fact]
@@ -204,14 +197,14 @@ namespace Game.Tests
 			red.SetPosition(red.transform.position + new Vector3(50, 0, 30));
 			Play.Run("wait 2");
 			Assert.Equal(local, red.FlagCloth.transform.localPosition);
-			Assert.True(Flat(red.FlagCloth.transform.position, red.transform.position) < 1);
+			Assert.True(Play.Flat(red.FlagCloth.transform.position, red.transform.position) < 1);
 		}
 
 		[Fact]
 		public void BotsTakePathsWalkJumpAndShootEnemiesInView()
 		{
 			Play.Training(7, 4);
-			PlayerController[] bots = Players().Where(p => p.IsBot).ToArray();
+			PlayerController[] bots = Play.Players().Where(p => p.IsBot).ToArray();
 			bool jumped = false;
 			for (int i = 0; i < 100; i++)
 			{
@@ -220,7 +213,7 @@ namespace Game.Tests
 			}
 			Assert.True(jumped);
 			Assert.All(bots, b => Assert.True(b.playerManager.Bot.path.vectorPath.Count >= 2));
-			Assert.Contains(bots, b => Flat(b.position, b.playerManager.Bot.SpawnPoint) > 5);
+			Assert.Contains(bots, b => Play.Flat(b.position, b.playerManager.Bot.SpawnPoint) > 5);
 			PlayerController enemy = bots.First(b => b.Team == 2);
 			Play.Approach(Play.Me, enemy.position, 10);
 			Play.Run("wait 5");
@@ -231,7 +224,7 @@ namespace Game.Tests
 		public void BotsLookForALooseFlagAwayFromWhereTheyStand()
 		{
 			Play.Training(7, 5);
-			PlayerController bot = Players().First(p => p.IsBot);
+			PlayerController bot = Play.Players().First(p => p.IsBot);
 			BotMind mind = bot.playerManager.Bot;
 			Flag red = MyTerrain.instance.RedFlag, blue = MyTerrain.instance.BlueFlag;
 			red.SetPosition(red.transform.position + new Vector3(40, 0, 0));
@@ -248,7 +241,7 @@ namespace Game.Tests
 				mind.Opposing = opposing;
 				mind.Switcher = false;
 				Play.Run("wait 1");
-				Assert.True(Flat(mind.path.vectorPath.Last(), bot.position) > 100);
+				Assert.True(Play.Flat(mind.path.vectorPath.Last(), bot.position) > 100);
 			}
 		}
 
@@ -259,10 +252,10 @@ namespace Game.Tests
 			Assert.Contains("found Your team lost!", Play.Run("until \"Your team lost!\" 20000"));
 			Assert.Equal(2, MyTerrain.instance.teamWon);
 			Assert.True(MyTerrain.instance.BlueBase.Fireworks.Play);
-			PlayerController bot = Players().First(p => p.IsBot);
+			PlayerController bot = Play.Players().First(p => p.IsBot);
 			Vector3 stopped = bot.position;
 			Play.Run("wait 50");
-			Assert.Equal(0f, Flat(stopped, bot.position), 2);
+			Assert.Equal(0f, Play.Flat(stopped, bot.position), 2);
 		}
 
 		[Fact]
@@ -273,7 +266,7 @@ namespace Game.Tests
 			Assert.Contains("button: Resume\nbutton: Full Screen\nbutton: End Match", menu);
 			Vector3 still = Play.Me.position;
 			Play.Run("axis Vertical 1", "wait 20", "axis Vertical 0");
-			Assert.Equal(0f, Flat(still, Play.Me.position), 2);
+			Assert.Equal(0f, Play.Flat(still, Play.Me.position), 2);
 			Assert.DoesNotContain("button: Resume", Play.Run("click Resume", "screen"));
 			Assert.True(Screen.lockCursor);
 			Assert.Contains("button: Window", Play.Run("press ToggleMenu", "click Full Screen", "screen"));
@@ -299,7 +292,7 @@ namespace Game.Tests
 			Play.Run("wait 50");
 			Assert.Equal(offset + 1f, water.GetTextureOffset("_MainTex").x, 3);
 
-			PlayerController bot = Players().First(p => p.IsBot);
+			PlayerController bot = Play.Players().First(p => p.IsBot);
 			bot.playerManager.Bot.enabled = false;
 			bot.fpsController.BotDir = Vector2.zero;
 			bot.position = new Vector3(500, 3, 500);

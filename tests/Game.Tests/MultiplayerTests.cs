@@ -70,11 +70,6 @@ namespace Game.Tests
 
 		void SignIn() { Assert.Contains("found Join Game", Play.Run("click Facebook", "until \"Join Game\" 5000")); }
 
-		static PlayerController Player(int team)
-		{
-			return UnityEngine.Object.FindObjectsOfType(typeof(PlayerController)).Cast<PlayerController>().First(p => p.Team == team);
-		}
-
 		[Fact]
 		public void HostingOpensTheLobbyAndListsTheMatch()
 		{
@@ -150,11 +145,11 @@ namespace Game.Tests
 			Play.Run("click Join Game", "type 1 127.0.0.1", "click Connect", "until \"Join Blue Team\"", "click Join Blue Team");
 			Assert.Contains("found Red Flag", Until("Red Flag"));
 			Play.Run("wait 200");
-			PlayerController me = Play.Me, host = Player(1);
+			PlayerController me = Play.Me, host = Play.Players().First(p => p.Team == 1);
 			Assert.Equal(2, me.Team);
 			Vector3 seen = host.position;
-			for (int i = 0; i < 3000 && new Vector2(host.position.x - seen.x, host.position.z - seen.z).magnitude < 5; i++) Play.Run("wait 1");
-			Assert.True(new Vector2(host.position.x - seen.x, host.position.z - seen.z).magnitude >= 5);
+			for (int i = 0; i < 3000 && Play.Flat(host.position, seen) < 5; i++) Play.Run("wait 1");
+			Assert.True(Play.Flat(host.position, seen) >= 5);
 
 			Flag red = MyTerrain.instance.RedFlag;
 			Play.Approach(me, red.transform.position, 1);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Runner;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,14 @@ namespace Game.Tests
 			MultiplayerManager.instance.CurrentMap = new MapSettings(seed);
 			Run("until \"Red Flag\" 20", "wait 150");
 		}
+
+		public static PlayerController[] Players()
+		{
+			return Object.FindObjectsOfType(typeof(PlayerController)).Cast<PlayerController>().ToArray();
+		}
+
+		/// <summary>Distance on the ground (x and z).</summary>
+		public static float Flat(Vector3 a, Vector3 b) { return new Vector2(a.x - b.x, a.z - b.z).magnitude; }
 
 		public static PlayerController Me { get { return MultiplayerManager.instance.MyPlayer.PlayerManager._PlayerController; } }
 
