@@ -72,8 +72,8 @@ public class PlayerController : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Bots lose their camera. The local human hides their own body and head. Remote players and
-	/// bots lose their camera and become kinematic, so only synced positions move them.
+	/// Bots lose their camera. The local human hides their own body and head. Remote players lose
+	/// their camera; they and remote bots become kinematic, so only synced positions move them.
 	/// </summary>
 	public void SetLocalPlayer(bool local, bool bot) {
 		IsLocalPlayer = local;
